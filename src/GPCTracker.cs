@@ -1,0 +1,206 @@
+/*
+ * Reports impressions and clicks of promo placements to the promotion server and to each
+ * placement's own tracking links. SetURLs must run first: it stores the two endpoints and takes
+ * the GPCDownloader on the same GameObject, whose common body fields start every POST. Each
+ * request runs as a coroutine on this component. Impression ids from a failed POST are kept and
+ * resent with the next impression batch.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Networking;
+
+internal class GPCTracker : MonoBehaviour
+{
+	private string impressionURL;
+
+	private string clickURL;
+
+	private GPCDownloader downloader;
+
+	/// <summary>
+	/// Ids from the last impression POST that failed or lacked success. The list is emptied on
+	/// success and reset to empty whenever the component is enabled.
+	/// </summary>
+	private List<int> retryImpressionIDs;
+
+	private void OnEnable()
+	{
+		this.retryImpressionIDs = new List<int>();
+	}
+
+	public void SetURLs(string impression, string click)
+	{
+		this.impressionURL = impression;
+		this.clickURL = click;
+		// Without a GPCDownloader on this GameObject, the tracking calls fail on GetCommonBody.
+		this.downloader = base.gameObject.GetComponent<GPCDownloader>();
+	}
+
+	public void TrackClick(GPCPlacement placement)
+	{
+		string text = this.clickURL;
+		List<int> list = new List<int>();
+		Dictionary<string, string> commonBody = this.downloader.GetCommonBody();
+		WWWForm wWWForm = new WWWForm();
+		foreach (KeyValuePair<string, string> current in commonBody)
+		{
+			wWWForm.AddField(current.Key, current.Value);
+		}
+		wWWForm.AddField("placementId", placement.GetID());
+		list.Add(placement.GetID());
+		GPCLogs.Log("Track click for placement " + placement.GetName(), GPCLogs.LogLevel.ALL_EVENTS);
+		base.StartCoroutine(this.SendClickRequest(text, wWWForm));
+		// A null, empty or literal "null" track link is skipped.
+		if (placement.GetTrackLink() != null && !placement.GetTrackLink().Equals("null") && !placement.GetTrackLink().Equals(string.Empty))
+		{
+			base.StartCoroutine(this.SendClickTrackRequest(placement.GetTrackLink()));
+		}
+	}
+
+	private IEnumerator SendClickRequest(string url, WWWForm body)
+	{
+		UnityWebRequest www = UnityWebRequest.Post(url, body);
+		www.chunkedTransfer = false;
+		yield return www.SendWebRequest();
+		if (www.isNetworkError || www.isHttpError)
+		{
+			GPCLogs.LogError("Error " + www.responseCode + " : " + www.error);
+		}
+		else
+		{
+			string text = www.downloadHandler.text;
+			// Success is a raw substring match, so a reply written as "success": true, with a
+			// space, counts as failure.
+			if (text.Contains("\"success\":true"))
+			{
+				GPCLogs.Log("Click request worked", GPCLogs.LogLevel.ALL_EVENTS);
+			}
+			else
+			{
+				GPCLogs.LogError("Click request failed");
+			}
+		}
+	}
+
+	private IEnumerator SendClickTrackRequest(string url)
+	{
+		// Appends the device id after a '?', so the link is taken to carry no query of its own.
+		url = url + "?remote_click_id=" + GPCTools.GetUDID();
+		// On Android the link opens outside the app through Application.OpenURL, sending the user
+		// on with it. Other platforms fetch it in the background.
+		if (GPCTools.IsAndroid())
+		{
+			GPCLogs.Log("Sending Android user on store", GPCLogs.LogLevel.ALL_EVENTS);
+			Application.OpenURL(url);
+			yield break;
+		}
+		{
+			UnityWebRequest www = UnityWebRequest.Get(url);
+			www.chunkedTransfer = false;
+			yield return www.SendWebRequest();
+			if (www.isNetworkError || www.isHttpError)
+			{
+				GPCLogs.LogError("Error " + www.responseCode + " : " + www.error);
+			}
+			else
+			{
+				GPCLogs.Log("Click tracking worked", GPCLogs.LogLevel.ALL_EVENTS);
+			}
+		}
+	}
+
+	public void TrackImpression(GPCPlacement placement)
+	{
+		List<GPCPlacement> list = new List<GPCPlacement>();
+		list.Add(placement);
+		this.TrackImpressions(list);
+	}
+
+	/// <summary>
+	/// For example, one new placement with id 7 and retry ids 3 and 5 give the fields
+	/// placementIds[0]=7, [1]=3 and [2]=5. If that POST fails, the retry list becomes 7, 3, 5.
+	/// </summary>
+	private void TrackImpressions(List<GPCPlacement> placements)
+	{
+		if (placements == null || placements.Count <= 0)
+		{
+			return;
+		}
+		for (int i = 0; i < placements.Count; i++)
+		{
+			GPCPlacement gPCPlacement = placements[i];
+			if (gPCPlacement.GetImpressionLink() != null && !gPCPlacement.GetImpressionLink().Equals("null") && !gPCPlacement.GetImpressionLink().Equals(string.Empty))
+			{
+				base.StartCoroutine(this.SendImpressionTrackRequest(gPCPlacement.GetImpressionLink()));
+			}
+		}
+		string text = this.impressionURL;
+		List<int> list = new List<int>();
+		Dictionary<string, string> commonBody = this.downloader.GetCommonBody();
+		WWWForm wWWForm = new WWWForm();
+		foreach (KeyValuePair<string, string> current in commonBody)
+		{
+			wWWForm.AddField(current.Key, current.Value);
+		}
+		for (int j = 0; j < placements.Count; j++)
+		{
+			wWWForm.AddField("placementIds[" + j + "]", placements[j].GetID());
+			list.Add(placements[j].GetID());
+		}
+		for (int k = 0; k < this.retryImpressionIDs.Count; k++)
+		{
+			wWWForm.AddField("placementIds[" + (placements.Count + k) + "]", this.retryImpressionIDs[k]);
+			list.Add(this.retryImpressionIDs[k]);
+		}
+		GPCLogs.Log("Track impression of " + placements.Count + " placements", GPCLogs.LogLevel.ALL_EVENTS);
+		base.StartCoroutine(this.SendImpressionRequest(text, wWWForm, list));
+	}
+
+	private IEnumerator SendImpressionRequest(string url, WWWForm body, List<int> placementIDs)
+	{
+		UnityWebRequest www = UnityWebRequest.Post(url, body);
+		www.chunkedTransfer = false;
+		yield return www.SendWebRequest();
+		if (www.isNetworkError || www.isHttpError)
+		{
+			GPCLogs.LogError(www.error);
+			// Replacing the list rather than appending to it loses nothing, because the sent list
+			// already held the earlier retry ids.
+			this.retryImpressionIDs = placementIDs;
+		}
+		else
+		{
+			string text = www.downloadHandler.text;
+			if (text.Contains("\"success\":true"))
+			{
+				GPCLogs.Log("Impression tracking worked", GPCLogs.LogLevel.ALL_EVENTS);
+				this.retryImpressionIDs.Clear();
+			}
+			else
+			{
+				GPCLogs.LogError("Impression tracking failed");
+				this.retryImpressionIDs = placementIDs;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Third-party impression pings are only logged, and a failure is never retried.
+	/// </summary>
+	private IEnumerator SendImpressionTrackRequest(string url)
+	{
+		UnityWebRequest www = UnityWebRequest.Get(url);
+		www.chunkedTransfer = false;
+		yield return www.SendWebRequest();
+		if (www.isNetworkError || www.isHttpError)
+		{
+			GPCLogs.LogError("Error " + www.responseCode + " : " + www.error);
+		}
+		else
+		{
+			GPCLogs.Log("Click tracking worked", GPCLogs.LogLevel.ALL_EVENTS);
+		}
+	}
+}
