@@ -1,0 +1,191 @@
+// One test a job (shared/NOTES.md), through GPCManager as the example drives it.
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.Video;
+using Xunit;
+
+public class JobTests
+{
+    [Fact]
+    public void StartSessionFetchesSortsAndCachesTheConfig()
+    {
+        using (Kit kit = new Kit())
+        {
+            Assert.Equal(new[] { "SdkReady" }, kit.Events);
+            PromoServer.Request request = kit.Seen("/api/v2/campaigns/placements").Single();
+            Assert.Equal("crosspromo.vendor.example", request.Host);
+            Assert.Equal("1234", request.Form["appId"]);
+            Assert.Equal("phone", request.Form["device"]);
+            Assert.Matches("^[a-z]{2}$", request.Form["lang"]);
+            Assert.Matches("^[A-Z]{2}$", request.Form["country"]);
+            Assert.Matches("^gp[a-zA-Z0-9]{32}$", request.Form["udid"]);
+            Assert.Contains("space-run-portrait.png", PlayerPrefs.GetString("gpcnatives"));
+            Assert.Equal(11, kit.Manager.CreateFullscreenPlacement("menu").GetID());
+            Assert.Equal(GPCPlacement.GPCPlacementType.NATIVE, kit.Manager.CreateNativePlacement("home").GetPlacementType());
+            Assert.Equal(31, kit.Manager.CreateSquareVideoPlacement("level").GetID());
+        }
+        using (Kit kit = new Kit(init: false))
+        {
+            kit.Manager.prodURL = false;
+            kit.Manager.Init(kit);
+            kit.Frames();
+            Assert.Equal("preprod-crosspromo.vendor.example", kit.Seen("/api/v2/campaigns/placements").Single().Host);
+        }
+    }
+
+    [Fact]
+    public void NextLaunchStartsFromTheCacheAndServesItWhenTheServerHasNoConfig()
+    {
+        string folder = Kit.NewFolder();
+        using (Kit kit = new Kit(folder: folder))
+        {
+            kit.Manager.CreateFullscreenPlacement("menu");
+            kit.Manager.CreateNativePlacement("home");
+            kit.Manager.CreateSquareVideoPlacement("level");
+            kit.Frames();
+        }
+        using (Kit kit = new Kit(appId: 999, init: false, folder: folder))
+        {
+            kit.Manager.Init(kit);
+            Assert.Equal(new[] { "SdkReady" }, kit.Events);
+            kit.Frames();
+            Assert.Contains("Could not load kit's config", kit.Log);
+            Assert.Equal(new[] { "SdkReady" }, kit.Events);
+            kit.ShowImage("menu");
+            Assert.Equal("DidShowAd 11", kit.Events.Last());
+        }
+    }
+
+    [Fact]
+    public void FullscreenShowsTheImageForTheOrientationOrTheVideoAndTracksTheImpression()
+    {
+        using (Kit kit = new Kit())
+        {
+            GPCPlacement placement = kit.Manager.CreateFullscreenPlacement("menu");
+            kit.Frames();
+            Assert.Equal(new[] { "SdkReady", "PlacementReady 11" }, kit.Events);
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.True(kit.Manager.ShowInterstitial(placement));
+                kit.Frames();
+                string id = kit.Events.Last().Split(' ')[1];
+                Assert.Equal(new[] { "WillShowAd " + id, "DidShowAd " + id }, kit.Events.Skip(kit.Events.Count - 2));
+                Assert.Equal(id, kit.Seen("/api/v2/campaigns/impression").Last().Form["placementIds[0]"]);
+                if (id == "12")
+                {
+                    Assert.True(File.Exists(Object.FindObjectsOfType<VideoPlayer>().Single(v => v.isPlaying).url));
+                    Assert.Single(kit.Seen("/seen/farm-days"));
+                }
+                else
+                {
+                    Assert.Equal(Screen.width > Screen.height ? 1280 : 720, kit.Image().width);
+                    Screen.SetResolution(Screen.height, Screen.width, true);
+                    Assert.Equal(Screen.width > Screen.height ? 1280 : 720, kit.Image().width);
+                    Assert.Single(kit.Seen("/seen/space-run"));
+                }
+                kit.Tap("GPCVoid");
+            }
+            Assert.Contains("DidShowAd 11", kit.Events);
+            Assert.Contains("DidShowAd 12", kit.Events);
+        }
+    }
+
+    [Fact]
+    public void TapsOpenTheStoreOrCloseAndThePanelGoes()
+    {
+        using (Kit kit = new Kit())
+        {
+            kit.ShowImage("menu");
+            kit.Tap("GPCAd");
+            Assert.Equal("DidClickOnAd 11", kit.Events.Last());
+            Assert.Contains("[OpenURL] itms-apps://itunes.apple.com/app/id100001", kit.Log);
+            Assert.Equal("11", kit.Seen("/api/v2/campaigns/click").Single().Form["placementId"]);
+            Assert.Matches("^/go/space-run\\?remote_click_id=gp", kit.Seen("/go/space-run").Single().Path);
+            Assert.Empty(Object.FindObjectsOfType<UnityEngine.UI.Button>());
+
+            Assert.True(kit.Manager.ShowInterstitial(kit.Manager.CreateFullscreenPlacement("menu")));
+            kit.Tap("GPCVoid");
+            Assert.StartsWith("DidCloseAd", kit.Events.Last());
+            Assert.Empty(Object.FindObjectsOfType<UnityEngine.UI.Button>());
+            Assert.Single(kit.Seen("/api/v2/campaigns/click"));
+        }
+    }
+
+    [Fact]
+    public void OnAndroidTheAdTapOpensTheAppLinkWithTheClickId()
+    {
+        using (Kit kit = new Kit())
+        {
+            kit.ShowImage("menu");
+            System.Environment.SetEnvironmentVariable("UNITY_PLATFORM", "Android");
+            kit.Tap("GPCAd");
+            Assert.Matches(new Regex(@"\[OpenURL\] https://crosspromo.vendor.example/go/space-run\?remote_click_id=gp\w{32}"), kit.Log);
+            Assert.DoesNotContain("itms-apps", kit.Log);
+            Assert.Single(kit.Seen("/api/v2/campaigns/click"));
+        }
+    }
+
+    [Fact]
+    public void NativesAnswerOnceEnoughAreReady()
+    {
+        using (Kit kit = new Kit())
+        {
+            var natives = kit.Natives("home", 2);
+            Assert.Equal(2, natives.Count);
+            Assert.All(natives, n => Assert.Equal(128, n.icon.width));
+            Assert.Equal(2, kit.Seen("/api/v2/campaigns/impression").Count);
+        }
+    }
+
+    [Fact]
+    public void NativeClickTracksThatAppsPlacement()
+    {
+        using (Kit kit = new Kit())
+        {
+            GPCPlacement.AppInfos app = kit.Natives("home", 3).Single(n => n.title == "Jelly Jump");
+            kit.Manager.HandleNativeClick(app);
+            kit.Frames();
+            Assert.Equal("DidClickOnAd 22", kit.Events.Last());
+            Assert.Contains("[OpenURL] itms-apps://itunes.apple.com/app/id100004", kit.Log);
+            Assert.Equal("22", kit.Seen("/api/v2/campaigns/click").Single().Form["placementId"]);
+        }
+    }
+
+    [Fact]
+    public void SquareVideoInfosGiveTheLocalVideoAndItsClickTracks()
+    {
+        using (Kit kit = new Kit())
+        {
+            GPCPlacement placement = kit.Manager.CreateSquareVideoPlacement("level");
+            kit.Frames();
+            Assert.Equal("PlacementReady 31", kit.Events.Last());
+            GPCPlacement.SquareInfos infos = kit.Manager.GetSquareVideoInfos(placement);
+            kit.Frames();
+            Assert.Equal("WillShowAd 31", kit.Events.Last());
+            Assert.True(File.Exists(infos.video));
+            Assert.Equal("31", kit.Seen("/api/v2/campaigns/impression").Single().Form["placementIds[0]"]);
+
+            kit.Manager.HandleVideoClick(infos);
+            kit.Frames();
+            Assert.Equal("DidClickOnAd 31", kit.Events.Last());
+            Assert.Contains("[OpenURL] itms-apps://itunes.apple.com/app/id100006", kit.Log);
+            Assert.Equal("31", kit.Seen("/api/v2/campaigns/click").Single().Form["placementId"]);
+        }
+    }
+
+    [Fact]
+    public void LogLevelFiltersTheKitsLines()
+    {
+        GPCLogs.SetLevel(GPCLogs.LogLevel.ALL_EVENTS);
+        using (Kit kit = new Kit())
+        {
+            Assert.Contains("Checking cache...", kit.Log);
+            GPCLogs.SetLevel(GPCLogs.LogLevel.NONE);
+            string before = kit.Log;
+            Assert.Null(kit.Manager.CreateFullscreenPlacement("unknown"));
+            Assert.Equal(before, kit.Log);
+        }
+    }
+}
