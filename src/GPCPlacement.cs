@@ -34,15 +34,8 @@ public class GPCPlacement
     /// <summary>
     /// What a game shows of a square video's app; video is the local path of the downloaded video.
     /// </summary>
-    public class SquareInfos
+    public class SquareInfos : AppInfos
     {
-        public string title;
-        public string storeId;
-        public string developer;
-        public string version;
-        public float rating;
-        public int ratingCount;
-        public string description;
         public string call_to_action;
         public string video_title;
         public string video_app_name;
@@ -169,14 +162,7 @@ public class GPCPlacement
     /// </summary>
     public AppInfos GetAppInfos(bool loadIcon)
     {
-        AppInfos infos = new AppInfos();
-        infos.title = title;
-        infos.storeId = storeId;
-        infos.developer = developer;
-        infos.version = version;
-        infos.rating = rating;
-        infos.ratingCount = ratingCount;
-        infos.description = description;
+        AppInfos infos = FillAppInfos(new AppInfos());
         if (loadIcon)
         {
             infos.icon = new Texture2D(2, 2);
@@ -187,14 +173,7 @@ public class GPCPlacement
 
     public SquareInfos GetSquareInfos()
     {
-        SquareInfos infos = new SquareInfos();
-        infos.title = title;
-        infos.storeId = storeId;
-        infos.developer = developer;
-        infos.version = version;
-        infos.rating = rating;
-        infos.ratingCount = ratingCount;
-        infos.description = description;
+        SquareInfos infos = FillAppInfos(new SquareInfos());
         infos.call_to_action = square.call_to_action;
         infos.video_title = square.video_title;
         infos.video_app_name = square.video_app_name;
@@ -203,16 +182,23 @@ public class GPCPlacement
         return infos;
     }
 
-    /// <summary>
-    /// Infos describe this placement when they name the same app; several placements of one app
-    /// match alike.
-    /// </summary>
-    public bool Match(AppInfos infos)
+    private T FillAppInfos<T>(T infos) where T : AppInfos
     {
-        return infos != null && infos.storeId == storeId && infos.title == title;
+        infos.title = title;
+        infos.storeId = storeId;
+        infos.developer = developer;
+        infos.version = version;
+        infos.rating = rating;
+        infos.ratingCount = ratingCount;
+        infos.description = description;
+        return infos;
     }
 
-    public bool Match(SquareInfos infos)
+    /// <summary>
+    /// Infos, native or square, describe this placement when they name the same app; several
+    /// placements of one app match alike.
+    /// </summary>
+    public bool Match(AppInfos infos)
     {
         return infos != null && infos.storeId == storeId && infos.title == title;
     }

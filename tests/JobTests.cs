@@ -99,9 +99,7 @@ public class JobTests
         {
             kit.ShowImage("menu");
             kit.Tap("GPCAd");
-            Assert.Equal("DidClickOnAd 11", kit.Events.Last());
-            Assert.Contains("[OpenURL] itms-apps://itunes.apple.com/app/id100001", kit.Log);
-            Assert.Equal("11", kit.Seen("/api/v2/campaigns/click").Single().Form["placementId"]);
+            kit.AssertClicked(11, "100001");
             Assert.Matches("^/go/space-run\\?remote_click_id=gp", kit.Seen("/go/space-run").Single().Path);
             Assert.Empty(Object.FindObjectsOfType<UnityEngine.UI.Button>());
 
@@ -147,9 +145,7 @@ public class JobTests
             GPCPlacement.AppInfos app = kit.Natives("home", 3).Single(n => n.title == "Jelly Jump");
             kit.Manager.HandleNativeClick(app);
             kit.Frames();
-            Assert.Equal("DidClickOnAd 22", kit.Events.Last());
-            Assert.Contains("[OpenURL] itms-apps://itunes.apple.com/app/id100004", kit.Log);
-            Assert.Equal("22", kit.Seen("/api/v2/campaigns/click").Single().Form["placementId"]);
+            kit.AssertClicked(22, "100004");
         }
     }
 
@@ -169,23 +165,23 @@ public class JobTests
 
             kit.Manager.HandleVideoClick(infos);
             kit.Frames();
-            Assert.Equal("DidClickOnAd 31", kit.Events.Last());
-            Assert.Contains("[OpenURL] itms-apps://itunes.apple.com/app/id100006", kit.Log);
-            Assert.Equal("31", kit.Seen("/api/v2/campaigns/click").Single().Form["placementId"]);
+            kit.AssertClicked(31, "100006");
         }
     }
 
     [Fact]
     public void LogLevelFiltersTheKitsLines()
     {
+        GPCLogs.SetLevel(GPCLogs.LogLevel.NONE);
+        using (Kit kit = new Kit(appId: 999))
+        {
+            Assert.DoesNotContain("Using iOs ID for this session", kit.Log);
+            Assert.DoesNotContain("Could not load kit's config", kit.Log);
+        }
         GPCLogs.SetLevel(GPCLogs.LogLevel.ALL_EVENTS);
         using (Kit kit = new Kit())
         {
             Assert.Contains("Checking cache...", kit.Log);
-            GPCLogs.SetLevel(GPCLogs.LogLevel.NONE);
-            string before = kit.Log;
-            Assert.Null(kit.Manager.CreateFullscreenPlacement("unknown"));
-            Assert.Equal(before, kit.Log);
         }
     }
 }

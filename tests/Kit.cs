@@ -113,6 +113,14 @@ public sealed class Kit : IDisposable, GPCManager.GPCDelegate
         return answer;
     }
 
+    // A tap on the ad of that placement: the event, the store page of its app, the click POST
+    public void AssertClicked(int id, string storeId)
+    {
+        Assert.Equal("DidClickOnAd " + id, Events.Last());
+        Assert.Contains("[OpenURL] itms-apps://itunes.apple.com/app/id" + storeId, Log);
+        Assert.Equal(id.ToString(), Seen("/api/v2/campaigns/click").Single().Form["placementId"]);
+    }
+
     public void SdkReady() { Events.Add("SdkReady"); }
     public void PlacementReady(GPCPlacement placement) { Events.Add("PlacementReady " + placement.GetID()); }
     public void WillShowAd(GPCPlacement placement) { Events.Add("WillShowAd " + placement.GetID()); }
