@@ -57,7 +57,6 @@ public class Example : GPCManager.GPCDelegate
             }
             Console.WriteLine("> " + line.Trim());
             string name = words.Length > 1 ? words[1] : "";
-            double seconds = 3;
             switch (words[0])
             {
                 case "fullscreen":
@@ -123,7 +122,7 @@ public class Example : GPCManager.GPCDelegate
                     Console.WriteLine("unknown command " + words[0]);
                     break;
             }
-            EngineLoop.Run(seconds);
+            EngineLoop.Run(3);
         }
     }
 }

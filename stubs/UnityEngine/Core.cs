@@ -207,11 +207,20 @@ namespace UnityEngine
             }
         }
 
-        // Runs the body to its next yield; answers whether it still has more to run.
+        // Runs the body to its next yield; answers whether it still has more to run. As in Unity, an
+        // exception is logged and ends the coroutine alone.
         internal bool Step()
         {
-            if (!body.MoveNext())
+            try
             {
+                if (!body.MoveNext())
+                {
+                    return false;
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogError(e);
                 return false;
             }
             waitingFor = body.Current;
