@@ -25,11 +25,12 @@ public class Example : GPCManager.GPCDelegate
         Console.WriteLine(what + " " + (placement == null ? "null" : placement.GetName() + " #" + placement.GetID()));
     }
 
-    // What the open panel shows: its image's size or its video file
+    // What the open panel on top (the last one shown) shows: its image's size or its video file
     private static void PrintPanel()
     {
-        RawImage image = Object.FindObjectsOfType<RawImage>().FirstOrDefault(i => i.gameObject.name == "GPCAd");
-        VideoPlayer video = Object.FindObjectsOfType<VideoPlayer>().FirstOrDefault(v => v.gameObject.name == "GPCAd");
+        GameObject ad = Object.FindObjectsOfType<GameObject>().LastOrDefault(o => o.name == "GPCAd");
+        RawImage image = ad?.GetComponent<RawImage>();
+        VideoPlayer video = ad?.GetComponent<VideoPlayer>();
         Console.WriteLine(image != null ? "panel: image " + image.texture.width + "x" + image.texture.height
             : video != null ? "panel: video " + video.url : "panel: none");
     }
@@ -66,8 +67,8 @@ public class Example : GPCManager.GPCDelegate
                     Console.WriteLine("ShowInterstitial: " + manager.ShowInterstitial(placements.GetValueOrDefault("fullscreen " + name)));
                     PrintPanel();
                     break;
-                case "tap":
-                    Button button = Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.gameObject.name == (name == "ad" ? "GPCAd" : "GPCVoid"));
+                case "tap": // on the panel on top
+                    Button button = Object.FindObjectsOfType<Button>().LastOrDefault(b => b.gameObject.name == (name == "ad" ? "GPCAd" : "GPCVoid"));
                     if (button == null)
                     {
                         Console.WriteLine("no panel is open");
