@@ -26,7 +26,8 @@ internal class GPCDisplayer : MonoBehaviour
     /// </summary>
     internal bool ShowPlacement(GPCPlacement placement, UnityAction impressionTracker)
     {
-        if (!placement.HasVideo() && GetImage(placement) == null)
+        Texture2D texture = placement.HasVideo() ? null : GetImage(placement);
+        if (!placement.HasVideo() && texture == null)
         {
             GPCLogs.LogError("Cannot show placement " + placement.GetName() + " : nothing to display");
             return false;
@@ -56,7 +57,7 @@ internal class GPCDisplayer : MonoBehaviour
         else
         {
             image = ad.AddComponent<RawImage>();
-            image.texture = GetImage(placement);
+            image.texture = texture;
         }
         // On rotation, the image for the new orientation takes the old one's place
         panel.GetComponent<GPCOrientation>().Init(delegate

@@ -15,7 +15,7 @@ namespace UnityEngine
 
         internal static double Now { get { return clock.Elapsed.TotalSeconds; } }
 
-        public static bool Pending { get { return routines.Exists(r => r.Alive); } }
+        private static bool Pending { get { return routines.Exists(r => r.Alive); } }
 
         // Runs frames for at most maxSeconds; with untilIdle, stops as soon as no coroutine is pending.
         // Answers whether nothing is pending at the end.
