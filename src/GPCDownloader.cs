@@ -64,6 +64,7 @@ internal class GPCDownloader: MonoBehaviour {
                 this.gameObject.GetComponent<GPCManager>().HandleLoadingFailed();
             }
         }
+        www.Dispose();
     }
 
     // A structure matching the expected answer from the config URL

@@ -137,7 +137,9 @@ internal class GPCImageDownloader : MonoBehaviour {
                 b.Invoke(filename);
             }
             currentLoadings.Remove(assetInfos);
+            www.Dispose();
         } else {
+            www.Dispose();
             // On failure, wait and try again
             assetInfos.attempts += 1;
             // The delay grows linearly: 2 s after the first failure, 4 s after the second, 6 s

@@ -33,7 +33,7 @@ public class GPCLogs {
     }
     internal static void LogWarning(string log)
     {
-	    if (GPCLogs.levelToDisplay < GPCLogs.LogLevel.SOME_EVENTS)
+	    if (GPCLogs.levelToDisplay == GPCLogs.LogLevel.NONE)
 	    {
 		    return;
 	    }

@@ -531,6 +531,12 @@ public class GPCManager : MonoBehaviour
 
         // Choose random placement to display
         GPCPlacement placementToShow = ChoosePlacement(possiblePlacements);
+        // The refresh leaves the pool empty when no same-name placement is ready
+        if (placementToShow == null)
+        {
+            GPCLogs.LogError("Cannot show placement " + placement.GetName() + " : no visual is ready");
+            return false;
+        }
 
         // WillShowAd fires before the displayer is asked, even if ShowPlacement later returns
         // false.
@@ -716,7 +722,7 @@ public class GPCManager : MonoBehaviour
                     tracker.TrackImpression(appInfos);
                     appInfos.SetSeen(true);
                 }
-                pendingNativeCallback(pendingNativePlacement, GetInfoList(readyPlacements));
+                pendingNativeCallback(pendingNativePlacement, GetInfoList(placementList));
                 // Clearing the slot stops any later ready event from invoking the same callback
                 // again.
                 pendingNativeCallback = null;
@@ -813,6 +819,12 @@ public class GPCManager : MonoBehaviour
 
         // Choose random placement to display
         GPCPlacement value = ChoosePlacement(possiblePlacements);
+        // The refresh leaves the pool empty when no same-name placement is ready
+        if (value == null)
+        {
+            GPCLogs.LogError("Cannot show placement " + placement.GetName() + " : no visual is ready");
+            return null;
+        }
         if (gpcdelegate != null)
         {
             gpcdelegate.WillShowAd(value);

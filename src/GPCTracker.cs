@@ -20,8 +20,8 @@ internal class GPCTracker : MonoBehaviour
 	private GPCDownloader downloader;
 
 	/// <summary>
-	/// Ids from the last impression POST that failed or lacked success. The list is emptied on
-	/// success and reset to empty whenever the component is enabled.
+	/// Ids from impression POSTs that failed or lacked success. The next batch takes them all, and
+	/// the list is reset to empty whenever the component is enabled.
 	/// </summary>
 	private List<int> retryImpressionIDs;
 
@@ -82,6 +82,7 @@ internal class GPCTracker : MonoBehaviour
 				GPCLogs.LogError("Click request failed");
 			}
 		}
+		www.Dispose();
 	}
 
 	private IEnumerator SendClickTrackRequest(string url)
@@ -108,6 +109,7 @@ internal class GPCTracker : MonoBehaviour
 			{
 				GPCLogs.Log("Click tracking worked", GPCLogs.LogLevel.ALL_EVENTS);
 			}
+			www.Dispose();
 		}
 	}
 
@@ -154,6 +156,7 @@ internal class GPCTracker : MonoBehaviour
 			wWWForm.AddField("placementIds[" + (placements.Count + k) + "]", this.retryImpressionIDs[k]);
 			list.Add(this.retryImpressionIDs[k]);
 		}
+		this.retryImpressionIDs = new List<int>();
 		GPCLogs.Log("Track impression of " + placements.Count + " placements", GPCLogs.LogLevel.ALL_EVENTS);
 		base.StartCoroutine(this.SendImpressionRequest(text, wWWForm, list));
 	}
@@ -166,9 +169,7 @@ internal class GPCTracker : MonoBehaviour
 		if (www.isNetworkError || www.isHttpError)
 		{
 			GPCLogs.LogError(www.error);
-			// Replacing the list rather than appending to it loses nothing, because the sent list
-			// already held the earlier retry ids.
-			this.retryImpressionIDs = placementIDs;
+			this.retryImpressionIDs.AddRange(placementIDs);
 		}
 		else
 		{
@@ -176,14 +177,14 @@ internal class GPCTracker : MonoBehaviour
 			if (text.Contains("\"success\":true"))
 			{
 				GPCLogs.Log("Impression tracking worked", GPCLogs.LogLevel.ALL_EVENTS);
-				this.retryImpressionIDs.Clear();
 			}
 			else
 			{
 				GPCLogs.LogError("Impression tracking failed");
-				this.retryImpressionIDs = placementIDs;
+				this.retryImpressionIDs.AddRange(placementIDs);
 			}
 		}
+		www.Dispose();
 	}
 
 	/// <summary>
@@ -202,5 +203,6 @@ internal class GPCTracker : MonoBehaviour
 		{
 			GPCLogs.Log("Click tracking worked", GPCLogs.LogLevel.ALL_EVENTS);
 		}
+		www.Dispose();
 	}
 }

@@ -155,6 +155,9 @@ public class JobTests
         using (Kit kit = new Kit())
         {
             GPCPlacement placement = kit.Manager.CreateSquareVideoPlacement("level");
+            // Seen before its video is in: after the refresh nothing is ready, and no infos come
+            placement.SetSeen(true);
+            Assert.Null(kit.Manager.GetSquareVideoInfos(placement));
             kit.Frames();
             Assert.Equal("PlacementReady 31", kit.Events.Last());
             GPCPlacement.SquareInfos infos = kit.Manager.GetSquareVideoInfos(placement);
@@ -182,6 +185,8 @@ public class JobTests
         using (Kit kit = new Kit())
         {
             Assert.Contains("Checking cache...", kit.Log);
+            GPCLogs.LogWarning("Low disk");
+            Assert.Contains("[Warning] Low disk", kit.Log);
         }
     }
 }

@@ -1,6 +1,7 @@
 // The rules the jobs rest on: seen-flag rotation, impression retry, ParseConfig's layout check,
 // GPCTools' device facts, and the error paths of starting a session and of showing.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
@@ -31,18 +32,17 @@ public class RuleTests
         using (Kit kit = new Kit())
         {
             GPCPlacement placement = kit.Manager.CreateFullscreenPlacement("menu");
+            kit.Manager.CreateNativePlacement("home");
             kit.Frames();
             Kit.MapHostsTo(1);
-            Assert.True(kit.Manager.ShowInterstitial(placement));
-            kit.Frames();
-            kit.Tap("GPCVoid");
+            // Two natives go out as two batches, and both fail
+            Assert.Equal(2, kit.Natives("home", 2).Count);
             Kit.MapHostsTo(Kit.Server.Port);
             Assert.True(kit.Manager.ShowInterstitial(placement));
             kit.Frames();
-            string[] shown = kit.Events.Where(e => e.StartsWith("DidShowAd")).Select(e => e.Split(' ')[1]).ToArray();
-            PromoServer.Request impression = kit.Seen("/api/v2/campaigns/impression").Single();
-            Assert.Equal(shown[1], impression.Form["placementIds[0]"]);
-            Assert.Equal(shown[0], impression.Form["placementIds[1]"]);
+            Dictionary<string, string> form = kit.Seen("/api/v2/campaigns/impression").Single().Form;
+            Assert.Equal(kit.Events.Last().Split(' ')[1], form["placementIds[0]"]);
+            Assert.Equal(2, new[] { form["placementIds[1]"], form["placementIds[2]"] }.Distinct().Count(id => id.StartsWith("2")));
         }
     }
 
@@ -112,8 +112,11 @@ public class RuleTests
             Assert.Contains("Invalid placement", kit.Log);
             kit.Frames();
 
-            Assert.False(kit.Manager.ShowInterstitial(kit.Manager.CreateFullscreenPlacement("menu")));
+            GPCPlacement menu = kit.Manager.CreateFullscreenPlacement("menu");
+            Assert.False(kit.Manager.ShowInterstitial(menu));
             Assert.Contains("Cannot show placement menu : no visual is ready", kit.Log);
+            menu.SetSeen(true);
+            Assert.False(kit.Manager.ShowInterstitial(menu));
             Assert.False(kit.Manager.ShowInterstitial(kit.Manager.CreateNativePlacement("home")));
             Assert.Contains("Cannot show : unknown placement 'home'", kit.Log);
             kit.Frames();
