@@ -40,18 +40,15 @@ internal class GPCTracker : MonoBehaviour
 
 	public void TrackClick(GPCPlacement placement)
 	{
-		string text = this.clickURL;
-		List<int> list = new List<int>();
 		Dictionary<string, string> commonBody = this.downloader.GetCommonBody();
-		WWWForm wWWForm = new WWWForm();
-		foreach (KeyValuePair<string, string> current in commonBody)
+		WWWForm form = new WWWForm();
+		foreach (KeyValuePair<string, string> field in commonBody)
 		{
-			wWWForm.AddField(current.Key, current.Value);
+			form.AddField(field.Key, field.Value);
 		}
-		wWWForm.AddField("placementId", placement.GetID());
-		list.Add(placement.GetID());
+		form.AddField("placementId", placement.GetID());
 		GPCLogs.Log("Track click for placement " + placement.GetName(), GPCLogs.LogLevel.ALL_EVENTS);
-		base.StartCoroutine(this.SendClickRequest(text, wWWForm));
+		base.StartCoroutine(this.SendClickRequest(this.clickURL, form));
 		// A null, empty or literal "null" track link is skipped.
 		if (placement.GetTrackLink() != null && !placement.GetTrackLink().Equals("null") && !placement.GetTrackLink().Equals(string.Empty))
 		{
@@ -97,20 +94,18 @@ internal class GPCTracker : MonoBehaviour
 			Application.OpenURL(url);
 			yield break;
 		}
+		UnityWebRequest www = UnityWebRequest.Get(url);
+		www.chunkedTransfer = false;
+		yield return www.SendWebRequest();
+		if (www.isNetworkError || www.isHttpError)
 		{
-			UnityWebRequest www = UnityWebRequest.Get(url);
-			www.chunkedTransfer = false;
-			yield return www.SendWebRequest();
-			if (www.isNetworkError || www.isHttpError)
-			{
-				GPCLogs.LogError("Error " + www.responseCode + " : " + www.error);
-			}
-			else
-			{
-				GPCLogs.Log("Click tracking worked", GPCLogs.LogLevel.ALL_EVENTS);
-			}
-			www.Dispose();
+			GPCLogs.LogError("Error " + www.responseCode + " : " + www.error);
 		}
+		else
+		{
+			GPCLogs.Log("Click tracking worked", GPCLogs.LogLevel.ALL_EVENTS);
+		}
+		www.Dispose();
 	}
 
 	public void TrackImpression(GPCPlacement placement)
@@ -132,33 +127,32 @@ internal class GPCTracker : MonoBehaviour
 		}
 		for (int i = 0; i < placements.Count; i++)
 		{
-			GPCPlacement gPCPlacement = placements[i];
-			if (gPCPlacement.GetImpressionLink() != null && !gPCPlacement.GetImpressionLink().Equals("null") && !gPCPlacement.GetImpressionLink().Equals(string.Empty))
+			GPCPlacement placement = placements[i];
+			if (placement.GetImpressionLink() != null && !placement.GetImpressionLink().Equals("null") && !placement.GetImpressionLink().Equals(string.Empty))
 			{
-				base.StartCoroutine(this.SendImpressionTrackRequest(gPCPlacement.GetImpressionLink()));
+				base.StartCoroutine(this.SendImpressionTrackRequest(placement.GetImpressionLink()));
 			}
 		}
-		string text = this.impressionURL;
-		List<int> list = new List<int>();
+		List<int> placementIDs = new List<int>();
 		Dictionary<string, string> commonBody = this.downloader.GetCommonBody();
-		WWWForm wWWForm = new WWWForm();
-		foreach (KeyValuePair<string, string> current in commonBody)
+		WWWForm form = new WWWForm();
+		foreach (KeyValuePair<string, string> field in commonBody)
 		{
-			wWWForm.AddField(current.Key, current.Value);
+			form.AddField(field.Key, field.Value);
 		}
 		for (int j = 0; j < placements.Count; j++)
 		{
-			wWWForm.AddField("placementIds[" + j + "]", placements[j].GetID());
-			list.Add(placements[j].GetID());
+			form.AddField("placementIds[" + j + "]", placements[j].GetID());
+			placementIDs.Add(placements[j].GetID());
 		}
 		for (int k = 0; k < this.retryImpressionIDs.Count; k++)
 		{
-			wWWForm.AddField("placementIds[" + (placements.Count + k) + "]", this.retryImpressionIDs[k]);
-			list.Add(this.retryImpressionIDs[k]);
+			form.AddField("placementIds[" + (placements.Count + k) + "]", this.retryImpressionIDs[k]);
+			placementIDs.Add(this.retryImpressionIDs[k]);
 		}
 		this.retryImpressionIDs = new List<int>();
 		GPCLogs.Log("Track impression of " + placements.Count + " placements", GPCLogs.LogLevel.ALL_EVENTS);
-		base.StartCoroutine(this.SendImpressionRequest(text, wWWForm, list));
+		base.StartCoroutine(this.SendImpressionRequest(this.impressionURL, form, placementIDs));
 	}
 
 	private IEnumerator SendImpressionRequest(string url, WWWForm body, List<int> placementIDs)
