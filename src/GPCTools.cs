@@ -217,12 +217,12 @@ internal abstract class GPCTools
 		}
 		if (GPCTools.IsAndroid())
 		{
-			AndroidJavaObject androidJavaObject = new AndroidJavaObject("android.telephony.TelephonyManager", new object[0]);
-			string text = androidJavaObject.Call<string>("getDeviceId", new object[0]);
+			AndroidJavaObject telephonyManager = new AndroidJavaObject("android.telephony.TelephonyManager");
+			string deviceId = telephonyManager.Call<string>("getDeviceId");
 			// A null id falls through to the stored key.
-			if (text != null)
+			if (deviceId != null)
 			{
-				return GPCTools.udid = text;
+				return GPCTools.udid = deviceId;
 			}
 		}
 		return GPCTools.GetCustomUDID();
@@ -250,20 +250,19 @@ internal abstract class GPCTools
 	{
 		for (int i = 0; i < 26; i++)
 		{
-			GPCTools.characters[i] = (char)(97 + i);
-			GPCTools.characters[i + 26] = (char)(65 + i);
+			GPCTools.characters[i] = (char)('a' + i);
+			GPCTools.characters[i + 26] = (char)('A' + i);
 		}
 		for (int i = 0; i < 10; i++)
 		{
-			GPCTools.characters[52 + i] = (char)(48 + i);
+			GPCTools.characters[52 + i] = (char)('0' + i);
 		}
-		string text = "gp";
+		string key = "gp";
 		for (int i = 0; i < 32; i++)
 		{
-			int num = Random.Range(0, GPCTools.characters.Length);
-			text += GPCTools.characters[num];
+			key += GPCTools.characters[Random.Range(0, GPCTools.characters.Length)];
 		}
-		return text;
+		return key;
 	}
 
 	internal static bool IsTablet()
@@ -292,11 +291,11 @@ internal abstract class GPCTools
 	/// </summary>
 	private static float DeviceDiagonalSizeInInches()
 	{
-		float num = (float)Screen.width / Screen.dpi;
-		float num2 = (float)Screen.height / Screen.dpi;
-		float num3 = Mathf.Sqrt(Mathf.Pow(num, 2f) + Mathf.Pow(num2, 2f));
-		GPCLogs.Log("Getting device inches: " + num3, GPCLogs.LogLevel.ALL_EVENTS);
-		return num3;
+		float width = Screen.width / Screen.dpi;
+		float height = Screen.height / Screen.dpi;
+		float diagonal = Mathf.Sqrt(Mathf.Pow(width, 2f) + Mathf.Pow(height, 2f));
+		GPCLogs.Log("Getting device inches: " + diagonal, GPCLogs.LogLevel.ALL_EVENTS);
+		return diagonal;
 	}
 
 	internal static string GetCountry()
