@@ -259,8 +259,7 @@ public class GPCManager : MonoBehaviour
             gpcdelegate.DidClickOnAd(placement);
         }
 
-       bool openStore =  GoToStore(placement);
-        if (openStore)
+        if (GoToStore(placement))
         {
             tracker.TrackClick(placement);
         }
@@ -276,8 +275,7 @@ public class GPCManager : MonoBehaviour
             gpcdelegate.DidClickOnAd(placement);
         }
 
-        bool openStore = GoToStore(placement);
-        if (openStore)
+        if (GoToStore(placement))
         {
             tracker.TrackClick(placement);
         }
@@ -293,8 +291,7 @@ public class GPCManager : MonoBehaviour
             gpcdelegate.DidClickOnAd(placement);
         }
 
-        bool openStore = GoToStore(placement);
-        if (openStore)
+        if (GoToStore(placement))
         {
             tracker.TrackClick(placement);
         }
@@ -556,8 +553,7 @@ public class GPCManager : MonoBehaviour
             tracker.TrackImpression(placementToShow);
         };
 
-        bool result = displayer.ShowPlacement(placementToShow, impressionTracker);
-        return result;
+        return displayer.ShowPlacement(placementToShow, impressionTracker);
     }
 
     private GPCPlacement ChoosePlacement(List<GPCPlacement> possiblePlacements)
@@ -569,8 +565,7 @@ public class GPCManager : MonoBehaviour
 
         // Getting random Placement
         int rand = Random.Range(0, possiblePlacements.Count);
-        GPCPlacement placementToShow = possiblePlacements[rand];
-        return placementToShow;
+        return possiblePlacements[rand];
     }
 
     /// <summary>
@@ -621,12 +616,12 @@ public class GPCManager : MonoBehaviour
         if (readyPlacements.Count >= appCount)
         {
             List<GPCPlacement> placementList = ChooseNativePlacements(readyPlacements, appCount);
-            foreach (GPCPlacement appInfos in placementList)
+            foreach (GPCPlacement chosenPlacement in placementList)
             {
-                tracker.TrackImpression(appInfos);
+                tracker.TrackImpression(chosenPlacement);
                 // Marking chosen natives seen pushes them behind unseen ones in the next
                 // ChooseNativePlacements.
-                appInfos.SetSeen(true);
+                chosenPlacement.SetSeen(true);
             }
             callback(placement, GetInfoList(placementList));
         } else
@@ -717,10 +712,10 @@ public class GPCManager : MonoBehaviour
                 }
 
                 List<GPCPlacement> placementList = ChooseNativePlacements(readyPlacements, pendingNativeAskedCount);
-                foreach(GPCPlacement appInfos in placementList)
+                foreach(GPCPlacement chosenPlacement in placementList)
                 {
-                    tracker.TrackImpression(appInfos);
-                    appInfos.SetSeen(true);
+                    tracker.TrackImpression(chosenPlacement);
+                    chosenPlacement.SetSeen(true);
                 }
                 pendingNativeCallback(pendingNativePlacement, GetInfoList(placementList));
                 // Clearing the slot stops any later ready event from invoking the same callback
@@ -818,22 +813,22 @@ public class GPCManager : MonoBehaviour
         }
 
         // Choose random placement to display
-        GPCPlacement value = ChoosePlacement(possiblePlacements);
+        GPCPlacement placementToShow = ChoosePlacement(possiblePlacements);
         // The refresh leaves the pool empty when no same-name placement is ready
-        if (value == null)
+        if (placementToShow == null)
         {
             GPCLogs.LogError("Cannot show placement " + placement.GetName() + " : no visual is ready");
             return null;
         }
         if (gpcdelegate != null)
         {
-            gpcdelegate.WillShowAd(value);
+            gpcdelegate.WillShowAd(placementToShow);
         }
         // No displayer step exists here, so the impression is tracked and the seen flag set right
         // away. DidShowAd is never sent for squares.
-        tracker.TrackImpression(value);
-        value.SetSeen(true);
-        return value.GetSquareInfos();
+        tracker.TrackImpression(placementToShow);
+        placementToShow.SetSeen(true);
+        return placementToShow.GetSquareInfos();
     }
 
     private List<GPCPlacement.AppInfos> GetInfoList(List<GPCPlacement> placementList)
