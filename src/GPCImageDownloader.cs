@@ -18,17 +18,17 @@ internal class GPCImageDownloader : MonoBehaviour {
         public bool icon;
         public int attempts;
 
-        public LoadingInfos (string u, bool v, bool i, DownloadDelegate l) {
-            this.url = u;
-            this.video = v;
-            this.icon = i;
+        public LoadingInfos (string url, bool video, bool icon, DownloadDelegate callback) {
+            this.url = url;
+            this.video = video;
+            this.icon = icon;
             this.attempts = 0;
             this.callbacks = new List<DownloadDelegate>();
-            this.AddCallback(l);
+            this.AddCallback(callback);
         }
 
-        public void AddCallback(DownloadDelegate l) {
-            this.callbacks.Add(l);
+        public void AddCallback(DownloadDelegate callback) {
+            this.callbacks.Add(callback);
         }
     }
 
@@ -56,13 +56,13 @@ internal class GPCImageDownloader : MonoBehaviour {
 
     private void Load(LoadingInfos infos) {
         // First, checking if the image is already there
-        foreach(LoadingInfos i in currentLoadings) {
+        foreach(LoadingInfos loading in currentLoadings) {
             // URLs are compared exactly, so two placements sharing one asset trigger a single
             // download and both callbacks run when it ends.
-            if(i.url.Equals(infos.url)) {
+            if(loading.url.Equals(infos.url)) {
                 // Oh, we're already loading that image!
                 // So, instead of downloading it again, we just register the callback
-                i.AddCallback(infos.callbacks[0]);
+                loading.AddCallback(infos.callbacks[0]);
                 return;
             }
         }
@@ -97,9 +97,9 @@ internal class GPCImageDownloader : MonoBehaviour {
 
         // Do we already have the asset in cache ?
         if(assetInfos.attempts == 0 && File.Exists(filename)) {
-            // Inovke the callbacks (inject local image path)
-            foreach(DownloadDelegate b in assetInfos.callbacks) {
-                b.Invoke(filename);
+            // Invoke the callbacks (inject local image path)
+            foreach(DownloadDelegate callback in assetInfos.callbacks) {
+                callback.Invoke(filename);
             }
             // Clear the list of callbacks
             assetInfos.callbacks.Clear();
@@ -133,8 +133,8 @@ internal class GPCImageDownloader : MonoBehaviour {
             }
             // Callbacks are not cleared after a successful download, unlike the cache path; the
             // entry is removed from the list instead.
-            foreach(DownloadDelegate b in assetInfos.callbacks) {
-                b.Invoke(filename);
+            foreach(DownloadDelegate callback in assetInfos.callbacks) {
+                callback.Invoke(filename);
             }
             currentLoadings.Remove(assetInfos);
             www.Dispose();
