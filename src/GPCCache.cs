@@ -16,16 +16,15 @@ using UnityEngine;
          // Load the previous config from cache
          public GPCDownloader.MyConfig LoadPreviousConfig()
          {
-             string j = PlayerPrefs.GetString(nativeKey);
+             string json = PlayerPrefs.GetString(nativeKey);
              // On first launch nothing is stored and an empty MyConfig is returned. Its null
              // arrays make the manager report that no cache exists.
-             if (j == null || j.Length <= 0)
+             if (json == null || json.Length <= 0)
              {
                  return new GPCDownloader.MyConfig();
              }
  
-             GPCDownloader.MyConfig jsonRes = JsonUtility.FromJson<GPCDownloader.MyConfig>(j);
-                 return jsonRes;
+             return JsonUtility.FromJson<GPCDownloader.MyConfig>(json);
          }
  
          // we write the whole config into 1 string in cache
